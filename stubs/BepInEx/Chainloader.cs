@@ -23,6 +23,9 @@ namespace BepInEx.Bootstrap
             Paths.GameRootPath = gameRoot;
             Directory.CreateDirectory(Paths.ConfigPath);
             Directory.CreateDirectory(Paths.PluginPath);
+            // The game's own assemblies that plugins name (e.g. "Unity.Addressables" in a type name) are this stand-in.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+                new AssemblyName(args.Name).Name.StartsWith("Unity.") ? typeof(Chainloader).Assembly : null;
             AssemblyLoadContext.Default.Resolving += (context, name) =>
             {
                 string path = Directory.EnumerateFiles(Paths.PluginPath, name.Name + ".dll", SearchOption.AllDirectories).FirstOrDefault();

@@ -4,11 +4,11 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public static class BodyCatalog
+    public static partial class BodyCatalog
     {
         private static GameObject[] bodyPrefabs = new GameObject[0];
 
-        public static void SetBodyPrefabs(GameObject[] newBodyPrefabs) => bodyPrefabs = newBodyPrefabs;
+        internal static void SetBodyPrefabs(GameObject[] newBodyPrefabs) => bodyPrefabs = newBodyPrefabs;
 
         public static GameObject FindBodyPrefab(string bodyName)
         {

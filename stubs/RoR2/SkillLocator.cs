@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public class SkillLocator : MonoBehaviour
+    public partial class SkillLocator : MonoBehaviour
     {
         [Serializable]
         public struct PassiveSkill
@@ -21,5 +21,29 @@ namespace RoR2
         public GenericSkill utility;
         public GenericSkill special;
         public PassiveSkill passiveSkill;
+
+        internal GenericSkill[] allSkills => GetComponents<GenericSkill>();
+
+        internal GenericSkill GetSkill(SkillSlot slot)
+        {
+            switch (slot)
+            {
+                case SkillSlot.Primary: return primary;
+                case SkillSlot.Secondary: return secondary;
+                case SkillSlot.Utility: return utility;
+                case SkillSlot.Special: return special;
+                default: return null;
+            }
+        }
+
+        internal SkillSlot FindSkillSlot(GenericSkill skill)
+        {
+            if (!skill) return SkillSlot.None;
+            if (skill == primary) return SkillSlot.Primary;
+            if (skill == secondary) return SkillSlot.Secondary;
+            if (skill == utility) return SkillSlot.Utility;
+            if (skill == special) return SkillSlot.Special;
+            return SkillSlot.None;
+        }
     }
 }

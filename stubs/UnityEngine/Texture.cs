@@ -53,7 +53,22 @@ namespace UnityEngine
             pixels = (Color32[])colors.Clone();
         }
 
+        public void SetPixels(Color[] colors)
+        {
+            if (colors.Length != width * height) throw new ArgumentException("Array size does not match the texture.");
+            SetPixels32(Array.ConvertAll(colors, c => (Color32)c));
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
+            if (x < 0 || y < 0 || x >= width || y >= height) return;
+            pixels[y * width + x] = color;
+        }
+
         public void Apply() => Apply(true, false);
+
+        public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {

@@ -118,7 +118,7 @@ namespace EvriNia.Survivors.Gohan.Components
                     // The burst scales with the effect's scale.
                     float scale = data.scale > 0.1f ? Mathf.Clamp(data.scale, 0.6f, 3f) : 1f;
                     var forward = data.rotation * Vector3.forward;
-                    GohanSZBoltBurst.Create(data.origin, forward, scale, boltCount: 6);
+                    GohanSZBoltBurst.Create(data.origin, forward, scale, count: 6);
                     break;
                 }
                 case Kind.LightningArc:
@@ -149,7 +149,7 @@ namespace EvriNia.Survivors.Gohan.Components
                                 data.start + forward * along + Random.insideUnitSphere * 0.4f,
                                 Random.onUnitSphere,
                                 0.9f + 0.9f * charge,
-                                boltCount: 2 + (charge > 0.5f ? 1 : 0));
+                                count: 2 + (charge > 0.5f ? 1 : 0));
                         }
                     }
                     break;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace RoR2.Skills
 {
-    public class SkillFamily : ScriptableObject
+    public partial class SkillFamily : ScriptableObject
     {
         [Serializable]
         public struct Variant
