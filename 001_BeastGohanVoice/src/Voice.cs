@@ -756,7 +756,7 @@ namespace BeastGohanVoice {
             if (gamePaused) {
                 return;
             }
-            voiceOut.Collect();
+            voiceOut.Collect(false);
             combat?.Update();
             // On the character select screen no body logic runs. Flight wind is stopped and only
             // the selection state is refreshed.
