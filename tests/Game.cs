@@ -22,14 +22,17 @@ namespace Tests
         }
 
         /// <summary>Plays the words as one game and returns what the host printed.</summary>
-        public static List<string> Play(params string[] words)
+        public static List<string> Play(params string[] words) => Capture(() => Host.Play(words));
+
+        /// <summary>Runs the action and returns what the host printed meanwhile.</summary>
+        public static List<string> Capture(Action action)
         {
             var lines = new List<string>();
             Action<string> add = lines.Add;
             Host.Printed += add;
             try
             {
-                Host.Play(words);
+                action();
             }
             finally
             {

@@ -8,16 +8,27 @@
 //   mesh NAME [blendShapes=a,b] an empty mesh NAME, with blend shapes of those names
 //   prefab NAME                 a prefab NAME; the indented lines below it make up its hierarchy:
 //     object NAME [key=value]...      a child game object of the nearest object above with less indent
-//                                      (keys: active=false, or any public property of GameObject, e.g. layer, tag)
+//                                      (keys: active=false, any public property of GameObject, e.g. layer, tag,
+//                                      else of its Transform, e.g. localPosition=0,1,0)
 //     component TYPE [key=value]...   a component on the nearest object above with less indent; TYPE is the
 //                                      full type name (Namespace.Type, Outer+Nested) looked up in the loaded assemblies
+//       key=value...                  lines indented below a component line carry more of its settings
 // A key names a public field or settable property of the component (inherited ones too); values:
 //   string, int, float, bool, enums by name, Vector2/Vector3/Color as x,y[,z[,w]] (Color r,g,b[,a]),
 //   an asset of this bundle by name (Material, Mesh, Sprite, Texture...), a Transform or GameObject of the
 //   prefab by name (searched in the whole prefab), arrays of these as a comma list (e.g. bones=HIPS,HEAD).
 //   A value may be put in double quotes to hold spaces: name="Main Body".
 // Component settings are applied after the whole prefab is built, so they can name any object in it.
-// A per-type hook (AssetBundle.componentHooks) can take over a key for a component type and its subtypes.
+// A per-type hook (AssetBundle.componentHooks) can take over a key for a component type and its subtypes:
+//   RoR2.ChildLocator     NAME=OBJECT         a pair: the name the code finds, the prefab's object of that name
+//   UnityEngine.Animator  parameter=NAME:TYPE[:DEFAULT]   TYPE Float, Int, Bool or Trigger (a bool's default 0 / 1)
+//                         layer=NAME          a layer of weight 1 after those before ("Base Layer" is there already)
+//                         state=NAME[:LENGTH[:loop|once[:SPEED[:EXIT]]]]   a state of the last layer named (the
+//                                             first a layer gets is the one it starts in); LENGTH in seconds (0:
+//                                             no clip), SPEED its speed parameter, EXIT where a clip played once
+//                                             ends (e.g. Kick:0.8:once:Kick.playbackRate:Empty, Charge:1:once:Charge.rate)
+//   SkinnedMeshRenderer   bones=A,B...        also gives a sharedMesh without bind poses (set it first) the bones'
+//                                             bind poses as they are placed, as the engine's import does
 // Prefabs are built under the engine's prefab holder, so their behaviours run no messages until instantiated.
 using System;
 using System.Collections.Generic;
@@ -36,7 +47,72 @@ namespace UnityEngine
 
         /// <summary>Hooks by component type, tried before the plain setting of fields and properties;
         /// one for a base type also serves its subtypes.</summary>
-        internal static readonly Dictionary<Type, ComponentHook> componentHooks = new Dictionary<Type, ComponentHook>();
+        internal static readonly Dictionary<Type, ComponentHook> componentHooks = new Dictionary<Type, ComponentHook>
+        {
+            [typeof(RoR2.ChildLocator)] = ChildLocatorSetting,
+            [typeof(Animator)] = AnimatorSetting,
+            [typeof(SkinnedMeshRenderer)] = SkinnedMeshRendererSetting,
+        };
+
+        private static bool ChildLocatorSetting(Component component, string key, string value, Build build)
+        {
+            var locator = (RoR2.ChildLocator)component;
+            if (!build.TryParse(value, typeof(Transform), out object found)) { build.Error("no object " + value + " for child " + key); return true; }
+            var pairs = new List<RoR2.ChildLocator.NameTransformPair>(locator.transformPairs);
+            pairs.Add(new RoR2.ChildLocator.NameTransformPair { name = key, transform = (Transform)found });
+            locator.transformPairs = pairs.ToArray();
+            return true;
+        }
+
+        private static bool AnimatorSetting(Component component, string key, string value, Build build)
+        {
+            var animator = (Animator)component;
+            string[] parts = value.Split(':');
+            CultureInfo c = CultureInfo.InvariantCulture;
+            switch (key)
+            {
+                case "layer":
+                    animator.AddLayer(value, 1f);
+                    return true;
+                case "parameter":
+                    float start = 0f;
+                    if (parts.Length < 2 || !Enum.TryParse(parts[1], out AnimatorControllerParameterType type)
+                        || parts.Length > 2 && !float.TryParse(parts[2], NumberStyles.Float, c, out start))
+                        build.Error("can't read parameter '" + value + "'");
+                    else animator.AddParameter(parts[0], type, start);
+                    return true;
+                case "state":
+                    float length = 0f;
+                    if (parts.Length > 1 && !float.TryParse(parts[1], NumberStyles.Float, c, out length)
+                        || parts.Length > 2 && parts[2] != "loop" && parts[2] != "once")
+                    {
+                        build.Error("can't read state '" + value + "'");
+                        return true;
+                    }
+                    string speed = parts.Length > 3 && parts[3].Length > 0 ? parts[3] : null;
+                    string exit = parts.Length > 4 && parts[4].Length > 0 ? parts[4] : null;
+                    animator.AddState(Math.Max(0, animator.layerCount - 1), parts[0], length, parts.Length < 3 || parts[2] == "loop", speed, exit);
+                    return true;
+            }
+            return false;
+        }
+
+        private static bool SkinnedMeshRendererSetting(Component component, string key, string value, Build build)
+        {
+            if (key != "bones") return false;
+            var renderer = (SkinnedMeshRenderer)component;
+            if (!build.TryParse(value, typeof(Transform[]), out object bones)) { build.Error("can't find the bones " + value); return true; }
+            renderer.bones = (Transform[])bones;
+            Mesh mesh = renderer.sharedMesh;
+            if (mesh != null && mesh.m_Bindposes.Length == 0)
+            {
+                // A bind pose takes the renderer's space to the bone's, as the bone is placed now.
+                mesh.m_Bindposes = new Matrix4x4[renderer.bones.Length];
+                for (int i = 0; i < renderer.bones.Length; i++)
+                    mesh.m_Bindposes[i] = renderer.bones[i].worldToLocalMatrix * renderer.transform.localToWorldMatrix;
+            }
+            return true;
+        }
 
         /// <summary>The bundle at the path, or null (with the engine's error) when it can't be read.</summary>
         public static AssetBundle LoadFromFile(string path)
@@ -87,6 +163,8 @@ namespace UnityEngine
             internal void Read(string[] lines)
             {
                 var stack = new List<(int indent, Transform transform)>();
+                Component lastComponent = null;      // the component whose settings an indented key=value line goes on with
+                int lastComponentIndent = 0;
                 for (int i = 0; i < lines.Length; i++)
                 {
                     line = i + 1;
@@ -96,6 +174,13 @@ namespace UnityEngine
                     int indent = raw.Length - raw.TrimStart().Length;
                     List<string> words = Split(text);
                     string kind = words[0];
+
+                    if (lastComponent != null && indent > lastComponentIndent && kind.IndexOf('=') > 0)
+                    {
+                        foreach (var (key, value) in Pairs(words, 0)) settings.Add((lastComponent, key, value, line));
+                        continue;
+                    }
+                    lastComponent = null;
 
                     if (indent == 0)
                     {
@@ -162,6 +247,8 @@ namespace UnityEngine
                         Component component = parent.gameObject.AddComponent(type);
                         if (component == null) { Error("can't add " + words[1]); continue; }
                         foreach (var (key, value) in Pairs(words, 2)) settings.Add((component, key, value, line));
+                        lastComponent = component;
+                        lastComponentIndent = indent;
                     }
                     else Error("unknown line '" + kind + "' in prefab " + prefab.name);
                 }
@@ -189,7 +276,8 @@ namespace UnityEngine
             private void SetOnObject(GameObject go, string key, string value)
             {
                 if (key == "active") go.SetActive(ParseBool(value));
-                else SetMember(go, key, value);
+                else if (typeof(GameObject).GetProperty(key) != null) SetMember(go, key, value);
+                else SetMember(go.transform, key, value);
             }
 
             /// <summary>Sets the public field or settable property of that name from the text value.</summary>
