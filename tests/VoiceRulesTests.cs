@@ -1,9 +1,11 @@
-// The cue rules the voice job rests on: CuePool, PrimaryTiming, DamageReaction and VoiceMix.
+// The voice plugin (J20): it loads after the survivor, and the cue rules it rests on: CuePool, PrimaryTiming, DamageReaction and VoiceMix.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BeastGohanVoice;
+using BepInEx.Bootstrap;
 using Xunit;
 
 namespace Tests
@@ -16,6 +18,18 @@ namespace Tests
             private readonly double value;
             public FixedRandom(double value) => this.value = value;
             protected override double Sample() => value;
+        }
+
+        [Fact]
+        public void TheVoicePluginLoadsAfterTheSurvivorAndStaysIdleOffWindows()
+        {
+            int survivor = Game.BootLog.FindIndex(line => line.Contains("Loading [Beast Gohan 1.0.0]"));
+            int voice = Game.BootLog.FindIndex(line => line.Contains("Loading [Beast Gohan English Voice 1.0.25]"));
+            Assert.InRange(survivor, 0, voice - 1);
+            var plugin = Chainloader.PluginInfos["com.velbenix.BeastGohanVoice"].Instance;
+            Assert.True(plugin);
+            if (!OperatingSystem.IsWindows())
+                Assert.Null(plugin.GetType().GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
         }
 
         [Fact]
