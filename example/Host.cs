@@ -51,6 +51,7 @@ namespace Example
             GameContent.Build();
             Chainloader.Start(GameFolder);
             RoR2Application.LoadGame();
+            NetworkServer.messageLog = Print;
             EntityStateMachine.StateEntered += (machine, state) => Print($"[state] {Name(machine.gameObject)} {machine.customName}: {state.GetType().Name}");
             GlobalEventManager.onServerDamageDealt += report =>
                 Print($"[hit] {Name(report.attacker)} -> {Name(report.victim ? report.victim.gameObject : null)} {report.damageDealt.ToString("0.##", CultureInfo.InvariantCulture)}");
@@ -139,6 +140,7 @@ namespace Example
                         ApplyLoadout();
                         break;
                     case "player2":
+                        LocalUserManager.EnsureFirstLocalUser();
                         NetworkClient client = NetworkServer.AddRemoteClient();
                         NetworkUser.Join(NetworkServer.connections[client.connection.connectionId], Survivor);
                         break;
