@@ -5,7 +5,7 @@ namespace UnityEngine
     {
         public delegate void CameraCallback(Camera cam);
 
-        // Called for each camera before it would draw (the host calls RunPreCull once a frame).
+        // Called for each camera before it would draw (the frame loop calls RunPreCull once a frame).
         public static CameraCallback onPreCull;
 
         public float fieldOfView { get; set; } = 60f;

@@ -12,7 +12,7 @@ namespace UnityEngine
     //
     // A frame: the clocks advance; the keys the host pressed go down; Start for behaviours not yet started;
     // FixedUpdate (once per fixedDeltaTime of scaled time: once a frame at timeScale 1) and the coroutines waiting
-    // for it; Update; the coroutines; LateUpdate; OnGUI; the coroutines waiting for the end of the frame; then the
+    // for it; Update; the coroutines; LateUpdate; the cameras' onPreCull; OnGUI; the coroutines waiting for the end of the frame; then the
     // destroys that are due. Calls within a phase go by [DefaultExecutionOrder] (lower first), then by the order in
     // which the behaviours were first enabled. An exception thrown by a message is printed and the loop goes on.
     public static class FrameLoop
@@ -63,6 +63,7 @@ namespace UnityEngine
             RunPhase(m => m.Update);
             RunCoroutines(Coroutine.Wait.NextFrame);
             RunPhase(m => m.LateUpdate);
+            Camera.RunPreCull();
             RunPhase(m => m.OnGUI);
             RunCoroutines(Coroutine.Wait.EndOfFrame);
             ProcessDestroys();

@@ -57,6 +57,18 @@ namespace UnityEngine
             }
         }
 
+        // What the component lookups count as active: on a prefab only the prefab's own objects count, as Unity's
+        // lookups on a prefab asset do, so the holder's being inactive doesn't hide them.
+        private bool activeForLookup
+        {
+            get
+            {
+                for (Transform t = m_Transform; t != null && t != Prefabs.Holder; t = t.m_Parent)
+                    if (!t.m_GameObject.m_ActiveSelf) return false;
+                return true;
+            }
+        }
+
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value) return;
@@ -164,7 +176,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return default;
+            if (!includeInactive && !activeForLookup) return default;
             T here = GetComponent<T>();
             if (here != null) return here;
             foreach (Transform child in m_Transform.m_Children.ToArray())
@@ -186,7 +198,7 @@ namespace UnityEngine
 
         private void CollectInChildren<T>(List<T> list, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!includeInactive && !activeForLookup) return;
             foreach (Component c in m_Components)
                 if (c is T found) list.Add(found);
             foreach (Transform child in m_Transform.m_Children.ToArray())
@@ -199,7 +211,7 @@ namespace UnityEngine
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.m_GameObject.activeForLookup) continue;
                 T found = t.m_GameObject.GetComponent<T>();
                 if (found != null) return found;
             }
@@ -213,7 +225,7 @@ namespace UnityEngine
             var list = new List<T>();
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.m_GameObject.activeForLookup) continue;
                 foreach (Component c in t.m_GameObject.m_Components)
                     if (c is T found) list.Add(found);
             }
