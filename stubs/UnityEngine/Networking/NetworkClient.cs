@@ -11,9 +11,6 @@ namespace UnityEngine.Networking
 
         internal NetworkClient() { }
 
-        // Whether a client runs in this process.
-        public static bool active { get; internal set; }
-
         // This client's end of its link to the server.
         public NetworkConnection connection { get; internal set; }
 

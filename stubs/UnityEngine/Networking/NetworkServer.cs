@@ -39,7 +39,6 @@ namespace UnityEngine.Networking
             if (active) return clients[0];
             active = true;
             NetworkClient client = Connect();
-            NetworkClient.active = true;
             ClientScene.ready = true;
             if (!NetworkManager.singleton)
             {
@@ -77,7 +76,6 @@ namespace UnityEngine.Networking
             handlers.Clear();
             spawned.Clear();
             active = false;
-            NetworkClient.active = false;
             ClientScene.ready = false;
             if (NetworkManager.singleton) NetworkManager.singleton.client = null;
         }
@@ -108,20 +106,6 @@ namespace UnityEngine.Networking
 
         internal static NetworkMessageDelegate HandlerFor(short msgType)
             => handlers.TryGetValue(msgType, out NetworkMessageDelegate handler) ? handler : null;
-
-        public static bool SendToAll(short msgType, MessageBase msg)
-        {
-            bool sent = true;
-            foreach (NetworkConnection connection in connectionList.ToArray())
-                sent &= connection.Send(msgType, msg);
-            return sent;
-        }
-
-        public static bool SendToClient(int connectionId, short msgType, MessageBase msg)
-        {
-            if (connectionId < 0 || connectionId >= connectionList.Count) return false;
-            return connectionList[connectionId].Send(msgType, msg);
-        }
 
         // ---- spawned objects ----
 
