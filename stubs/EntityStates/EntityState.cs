@@ -20,7 +20,6 @@ namespace EntityStates
         protected CharacterMotor characterMotor => outer.commonComponents.characterMotor;
         protected CharacterDirection characterDirection => outer.commonComponents.characterDirection;
         protected InputBankTest inputBank => outer.commonComponents.inputBank;
-        protected HealthComponent healthComponent => outer.commonComponents.healthComponent;
         protected SkillLocator skillLocator => outer.commonComponents.skillLocator;
         private ModelLocator modelLocator => outer.commonComponents.modelLocator;
         protected TeamComponent teamComponent => outer.commonComponents.teamComponent;

@@ -17,14 +17,6 @@ namespace EntityStates
             this.stateType = stateType;
         }
 
-        public SerializableEntityStateType(string typeName)
-        {
-            _typeName = typeName;
-            _stateType = null;
-        }
-
-        public string typeName => _typeName;
-
         // Null unless it names an EntityState type; a name is looked up when first asked for.
         public Type stateType
         {

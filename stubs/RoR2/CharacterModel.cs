@@ -14,7 +14,6 @@ namespace RoR2
             public Material defaultMaterial;
             public ShadowCastingMode defaultShadowCastingMode;
             public bool ignoreOverlays;
-            public bool hideOnDeath;
         }
 
         public CharacterBody body;

@@ -12,9 +12,7 @@ namespace RoR2
         public Vector3 position;
         public Vector3 force;
         public bool rejected;
-        public ProcChainMask procChainMask;
         public float procCoefficient = 1f;
         public DamageTypeCombo damageType;
-        public DamageColorIndex damageColorIndex;
     }
 }

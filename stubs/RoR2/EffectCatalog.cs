@@ -8,8 +8,6 @@ namespace RoR2
     {
         private static readonly List<EffectDef> entries = new List<EffectDef>();
 
-        internal static int effectCount => entries.Count;
-
         // The content loader registers every content pack's effect defs (and the game's own) here; each gets the
         // next index. A prefab already registered keeps its first entry.
         internal static void Register(IEnumerable<EffectDef> effectDefs)

@@ -16,8 +16,6 @@ namespace RoR2
                 if (type != null && type.IsSubclassOf(typeof(EntityState))) registered[type.FullName] = type;
         }
 
-        internal static IEnumerable<Type> stateTypes => registered.Values;
-
         // A registered type by its full name, else any loaded EntityState type of that name.
         internal static Type FindStateType(string typeName)
         {

@@ -67,8 +67,6 @@ namespace RoR2
             stock = skillDef && skillDef.fullRestockOnAssign ? maxStock : 0;
         }
 
-        public bool IsReady() => skillDef && skillDef.IsReady(this);
-
         public bool CanExecute() => skillDef && skillDef.CanExecute(this);
 
         public void OnExecute() => skillDef.OnExecute(this);

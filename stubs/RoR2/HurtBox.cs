@@ -34,8 +34,6 @@ namespace RoR2
             }
         }
 
-        public Collider collider => GetComponent<Collider>();
-
         // A hurtbox under a body's model belongs to that body when the prefab did not say.
         private void Awake()
         {

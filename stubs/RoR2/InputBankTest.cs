@@ -14,7 +14,6 @@ namespace RoR2
             public bool wasDown;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {
@@ -43,8 +42,6 @@ namespace RoR2
             }
         }
 
-        public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
-
         // ---- host API: buttons by name (primary/skill1, secondary/skill2, utility/skill3, special/skill4, jump, sprint) ----
 
         private HashSet<string> held;
@@ -60,8 +57,6 @@ namespace RoR2
 
         // The button is down for exactly one fixed step.
         internal void HostPress(string button) => (pressed ??= new HashSet<string>()).Add(Canonical(button));
-
-        internal static bool IsButton(string button) => Canonical(button) != null;
 
         private static string Canonical(string button)
         {

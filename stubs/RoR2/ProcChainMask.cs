@@ -6,6 +6,5 @@ namespace RoR2
     [Serializable]
     public partial struct ProcChainMask
     {
-        public uint mask;
     }
 }

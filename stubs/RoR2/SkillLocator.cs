@@ -12,7 +12,6 @@ namespace RoR2
             public bool enabled;
             public string skillNameToken;
             public string skillDescriptionToken;
-            public string keywordToken;
             public Sprite icon;
         }
 

@@ -46,7 +46,6 @@ namespace UnityEngine
         private float[] m_Values;        // per parameter: a float, an int, or a bool as 0 / 1
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public Avatar avatar { get; set; }
@@ -206,7 +205,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => SetValue(StringToHash(name), name, AnimatorControllerParameterType.Float, value);
-        public void SetFloat(int id, float value) => SetValue(id, null, AnimatorControllerParameterType.Float, value);
         public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloatDamped(StringToHash(name), name, value, dampTime, deltaTime);
         public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloatDamped(id, null, value, dampTime, deltaTime);
         public float GetFloat(string name) => GetValue(StringToHash(name), name, AnimatorControllerParameterType.Float);
@@ -223,18 +221,8 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) => SetValue(StringToHash(name), name, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
-        public void SetBool(int id, bool value) => SetValue(id, null, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
         public bool GetBool(string name) => GetValue(StringToHash(name), name, AnimatorControllerParameterType.Bool) != 0f;
         public bool GetBool(int id) => GetValue(id, null, AnimatorControllerParameterType.Bool) != 0f;
-
-        public void SetInteger(string name, int value) => SetValue(StringToHash(name), name, AnimatorControllerParameterType.Int, value);
-        public void SetInteger(int id, int value) => SetValue(id, null, AnimatorControllerParameterType.Int, value);
-
-        // No transitions read triggers in the stand-in, so a set trigger stays set until reset.
-        public void SetTrigger(string name) => SetValue(StringToHash(name), name, AnimatorControllerParameterType.Trigger, 1f);
-        public void SetTrigger(int id) => SetValue(id, null, AnimatorControllerParameterType.Trigger, 1f);
-        public void ResetTrigger(string name) => SetValue(StringToHash(name), name, AnimatorControllerParameterType.Trigger, 0f);
-        public void ResetTrigger(int id) => SetValue(id, null, AnimatorControllerParameterType.Trigger, 0f);
 
         // ---- layers ----
 
@@ -377,9 +365,6 @@ namespace UnityEngine
             if (!Find(stateHashName, layer, "Animator.CrossFadeInFixedTime", out int l, out int s)) return;
             StartFade(l, s, fixedTransitionDuration, fixedTimeOffset / ClipLength(State(l, s)));
         }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-            => CrossFade(StringToHash(stateName), normalizedTransitionDuration, layer, normalizedTimeOffset);
 
         // The fade is a fraction of the current state's length, the offset a normalized time in the target.
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)

@@ -17,24 +17,13 @@ namespace UnityEngine
             else m_Name = value ?? "";
         }
 
-        public string tag
-        {
-            get => m_GameObject.tag;
-            set => m_GameObject.tag = value;
-        }
-
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     // A component the frame loop drives: its message methods (Awake, OnEnable, Start, FixedUpdate, Update,

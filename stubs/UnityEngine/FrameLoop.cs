@@ -17,8 +17,6 @@ namespace UnityEngine
     // which the behaviours were first enabled. An exception thrown by a message is printed and the loop goes on.
     public static class FrameLoop
     {
-        public const float FrameTime = Time.FrameStep;
-
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<Behaviour> behaviours = new List<Behaviour>();
         private static bool behavioursDirty;
@@ -115,18 +113,6 @@ namespace UnityEngine
         internal static void Register(GameObject go) => objects.Add(go);
 
         internal static GameObject[] AllGameObjects() => objects.ToArray();
-
-        internal static int RootIndex(GameObject go)
-        {
-            int i = 0;
-            foreach (GameObject o in objects)
-            {
-                if (o.m_Transform.m_Parent != null) continue;
-                if (ReferenceEquals(o, go)) return i;
-                i++;
-            }
-            return -1;
-        }
 
         // ---- messages ----
 

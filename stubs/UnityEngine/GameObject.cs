@@ -35,7 +35,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
 
         public int layer { get; set; }
 
@@ -76,23 +75,6 @@ namespace UnityEngine
             m_ActiveSelf = value;
             bool now = activeInHierarchy;
             if (was != now) FrameLoop.HierarchyActiveChanged(this, now);
-        }
-
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            string[] path = name.TrimStart('/').Split('/');
-            foreach (GameObject go in FrameLoop.AllGameObjects())
-            {
-                if (go.m_Transform.m_Parent != null || go.name != path[0] || !go.activeInHierarchy) continue;
-                Transform t = go.m_Transform;
-                for (int i = 1; i < path.Length && t != null; i++) t = t.Find(path[i]);
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-            }
-            if (path.Length == 1)
-                foreach (GameObject go in FrameLoop.AllGameObjects())
-                    if (go.name == name && go.activeInHierarchy) return go;
-            return null;
         }
 
         // ---- components ----
@@ -158,12 +140,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -187,8 +163,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -205,8 +179,6 @@ namespace UnityEngine
                 child.m_GameObject.CollectInChildren(list, includeInactive);
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
@@ -216,20 +188,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!includeInactive && !t.m_GameObject.activeForLookup) continue;
-                foreach (Component c in t.m_GameObject.m_Components)
-                    if (c is T found) list.Add(found);
-            }
-            return list.ToArray();
         }
     }
 }

@@ -13,24 +13,18 @@ namespace UnityEngine
         private float m_Height;
 
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
-        public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }
 
         public float x { get => m_XMin; set => m_XMin = value; }
         public float y { get => m_YMin; set => m_YMin = value; }
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
-        public Vector2 position { get => new Vector2(m_XMin, m_YMin); set { m_XMin = value.x; m_YMin = value.y; } }
         public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
-        public Vector2 center => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
         public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
 
         public float xMin { get => m_XMin; set { float oldMax = xMax; m_XMin = value; m_Width = oldMax - m_XMin; } }
         public float yMin { get => m_YMin; set { float oldMax = yMax; m_YMin = value; m_Height = oldMax - m_YMin; } }
         public float xMax { get => m_Width + m_XMin; set => m_Width = value - m_XMin; }
         public float yMax { get => m_Height + m_YMin; set => m_Height = value - m_YMin; }
-
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
         public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
         public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
@@ -53,14 +47,10 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
         public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
         public Vector3 extents { get => m_Extents; set => m_Extents = value; }
-        public Vector3 min => m_Center - m_Extents;
-        public Vector3 max => m_Center + m_Extents;
 
         // Grows the size by amount on every axis (half of it on each side).
         public void Expand(float amount) { amount *= 0.5f; m_Extents += new Vector3(amount, amount, amount); }
-        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
 
         public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
         public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
@@ -79,8 +69,6 @@ namespace UnityEngine
 
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
         public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
     }

@@ -3,54 +3,28 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    // Keys are pressed by the host: Press(key) is down for the next frame only; Hold(key) goes down next frame and
-    // stays held until Release(key), which lets it up on the frame after. FrameLoop.Step applies them at its start.
+    // Keys are pressed by the host: Press(key) is down for the next frame only. FrameLoop.Step applies them at its start.
     public static class Input
     {
-        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly List<KeyCode> toPress = new List<KeyCode>();
-        private static readonly List<KeyCode> toHold = new List<KeyCode>();
-        private static readonly List<KeyCode> toRelease = new List<KeyCode>();
 
-        public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
-        // Host: the key goes down on the next frame and up on the one after.
+        // Host: the key goes down on the next frame only.
         public static void Press(KeyCode key) { if (key != KeyCode.None) toPress.Add(key); }
-
-        // Host: the key goes down on the next frame and stays held.
-        public static void Hold(KeyCode key) { if (key != KeyCode.None) toHold.Add(key); }
-
-        // Host: a held key goes up on the next frame.
-        public static void Release(KeyCode key) { if (key != KeyCode.None) toRelease.Add(key); }
-
-        private static readonly List<KeyCode> pressedLastFrame = new List<KeyCode>();
 
         internal static void BeginFrame()
         {
             down.Clear();
-            up.Clear();
-            foreach (KeyCode k in pressedLastFrame)
-                if (held.Remove(k)) up.Add(k);
-            pressedLastFrame.Clear();
-            foreach (KeyCode k in toRelease)
-                if (held.Remove(k)) up.Add(k);
-            foreach (KeyCode k in toHold)
-                if (held.Add(k)) down.Add(k);
-            foreach (KeyCode k in toPress)
-                if (held.Add(k)) { down.Add(k); pressedLastFrame.Add(k); }
+            down.UnionWith(toPress);
             toPress.Clear();
-            toHold.Clear();
-            toRelease.Clear();
         }
 
         internal static void ResetKeys()
         {
-            held.Clear(); down.Clear(); up.Clear();
-            toPress.Clear(); toHold.Clear(); toRelease.Clear(); pressedLastFrame.Clear();
+            down.Clear();
+            toPress.Clear();
         }
     }
 

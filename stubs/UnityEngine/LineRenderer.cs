@@ -33,9 +33,6 @@ namespace UnityEngine
             m_Positions[index] = position;
         }
 
-        // For the host: a point of the line.
-        internal Vector3 GetPositionInternal(int index) => m_Positions[index];
-
         // A copy both ways, as the engine hands it.
         public Gradient colorGradient
         {

@@ -63,8 +63,6 @@ namespace UnityEngine
         // Colors and vectors share their values, as in the engine; a missing property reads as zero.
         public Color GetColor(string name) => ShaderValue.TryGet(m_Values, name, out ShaderValue v) ? (Color)v.vector : default;
 
-        internal float GetFloat(string name) => ShaderValue.TryGet(m_Values, name, out ShaderValue v) ? v.number : 0f;
-
         public Texture GetTexture(string name) => ShaderValue.TryGet(m_Values, name, out ShaderValue v) ? v.texture : null;
 
         public void EnableKeyword(string keyword)
@@ -73,7 +71,5 @@ namespace UnityEngine
         }
 
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-
-        internal bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 }

@@ -10,9 +10,5 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => ShaderValue.Set(m_Values, ShaderValue.OfVector(name, value, true));
         public void SetColor(int nameID, Color value) => SetColor(Shader.IdToName(nameID), value);
         public void SetVector(string name, Vector4 value) => ShaderValue.Set(m_Values, ShaderValue.OfVector(name, value, false));
-
-        // For the host: what the block holds.
-        internal Color GetColor(string name) => ShaderValue.TryGet(m_Values, name, out ShaderValue v) ? (Color)v.vector : default;
-        internal Vector4 GetVector(string name) => ShaderValue.TryGet(m_Values, name, out ShaderValue v) ? v.vector : default;
     }
 }

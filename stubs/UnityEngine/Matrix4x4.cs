@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public static Matrix4x4 identity => new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f),
                                                           new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f));
-        public static Matrix4x4 zero => new Matrix4x4();
 
         public float this[int row, int column]
         {
@@ -69,35 +68,11 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetRow(int index)
-        {
-            switch (index)
-            {
-                case 0: return new Vector4(m00, m01, m02, m03);
-                case 1: return new Vector4(m10, m11, m12, m13);
-                case 2: return new Vector4(m20, m21, m22, m23);
-                case 3: return new Vector4(m30, m31, m32, m33);
-                default: throw new IndexOutOfRangeException("Invalid row index!");
-            }
-        }
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 c0 = q * new Vector3(s.x, 0f, 0f), c1 = q * new Vector3(0f, s.y, 0f), c2 = q * new Vector3(0f, 0f, s.z);
             return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f),
                                  new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
-        }
-
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 r;
-            r.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            r.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            r.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1f / w;
-            r.x *= w; r.y *= w; r.z *= w;
-            return r;
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 point)
@@ -136,17 +111,6 @@ namespace UnityEngine
                            lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
                            lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
                            lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int row = 0; row < 4; row++)
-                    for (int col = 0; col < 4; col++) r[row, col] = this[col, row];
-                return r;
-            }
-        }
 
         // General inverse by cofactors; a singular matrix gives the zero matrix, as Unity's does.
         public Matrix4x4 inverse

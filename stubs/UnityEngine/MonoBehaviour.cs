@@ -24,18 +24,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_Owner == this) routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine == null || m_Coroutines == null) return;
-            foreach (Coroutine co in m_Coroutines.ToArray())
-                if (co.m_Root == routine) co.Stop();
-        }
-
         public void StopAllCoroutines()
         {
             if (m_Coroutines == null) return;
@@ -49,13 +37,11 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
     public sealed class WaitForSecondsRealtime : YieldInstruction
     {
         internal readonly float m_Seconds;
-        public WaitForSecondsRealtime(float time) { m_Seconds = time; }
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }

@@ -27,8 +27,6 @@ namespace UnityEngine
         internal bool m_Destroyed;
         internal bool m_Dying;         // being destroyed (its OnDisable/OnDestroy are running)
 
-        public HideFlags hideFlags { get; set; }
-
         public string name
         {
             get => GetNameInternal();
@@ -37,10 +35,6 @@ namespace UnityEngine
 
         internal virtual string GetNameInternal() => m_Name;
         internal virtual void SetNameInternal(string value) { m_Name = value ?? ""; }
-
-        public int GetInstanceID() => m_InstanceID;
-
-        internal bool IsAlive => !m_Destroyed;
 
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
@@ -119,19 +113,7 @@ namespace UnityEngine
 
         // ---- instantiate ----
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-            => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-            => Cloner.Instantiate(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => Cloner.Instantiate(original, parent, true, position, rotation);
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-            => (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Cloner.Instantiate(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object

@@ -67,8 +67,5 @@ namespace UnityEngine
             m_Block = new MaterialPropertyBlock();
             m_Block.m_Values.AddRange(properties.m_Values);
         }
-
-        // For the host: the values last set with SetPropertyBlock (null when none).
-        internal MaterialPropertyBlock propertyBlock => m_Block;
     }
 }

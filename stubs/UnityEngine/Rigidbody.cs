@@ -34,8 +34,6 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
@@ -43,18 +41,6 @@ namespace UnityEngine
         {
             get => m_Mass;
             set => m_Mass = Mathf.Max(value, 1e-7f);
-        }
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / m_Mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / m_Mass; break;
-                case ForceMode.VelocityChange: velocity += force; break;
-            }
         }
     }
 }

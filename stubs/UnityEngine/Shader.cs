@@ -49,8 +49,6 @@ namespace UnityEngine
 
         // For the host's content: the properties a shader has (so that materials report HasProperty).
         internal Shader DeclareColor(string property, Color value) => Declare(ShaderValue.OfVector(property, value, true));
-        internal Shader DeclareFloat(string property, float value) => Declare(ShaderValue.OfFloat(property, value));
-        internal Shader DeclareVector(string property, Vector4 value) => Declare(ShaderValue.OfVector(property, value, false));
         internal Shader DeclareTexture(string property) => Declare(ShaderValue.OfTexture(property, null));
 
         private Shader Declare(ShaderValue value)

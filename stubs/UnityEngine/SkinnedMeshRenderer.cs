@@ -16,9 +16,6 @@ namespace UnityEngine
             m_BlendShapeWeights[index] = value;
         }
 
-        // For the host: a weight last set (0 when never set).
-        internal float GetBlendShapeWeightInternal(int index) => index >= 0 && index < m_BlendShapeWeights.Length ? m_BlendShapeWeights[index] : 0f;
-
         /// <summary>Puts the mesh as posed now into the given mesh, in this renderer's local space:
         /// each vertex moved by its bones (bone matrix times bind pose, by weight). useScale false leaves
         /// the renderer's own scale out.</summary>

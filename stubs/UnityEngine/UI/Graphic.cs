@@ -42,8 +42,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Canvas canvas => gameObject != null ? GetComponentInParent<Canvas>() : null;
-
         public virtual void SetVerticesDirty() => m_VerticesDirty = true;
 
         public virtual void SetAllDirty() => SetVerticesDirty();

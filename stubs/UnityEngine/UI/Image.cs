@@ -33,24 +33,6 @@ namespace UnityEngine.UI
             set { m_Sprite = value; SetAllDirty(); }
         }
 
-        public Type type
-        {
-            get => m_Type;
-            set { m_Type = value; SetVerticesDirty(); }
-        }
-
-        public FillMethod fillMethod
-        {
-            get => m_FillMethod;
-            set { m_FillMethod = value; SetVerticesDirty(); }
-        }
-
-        public float fillAmount
-        {
-            get => m_FillAmount;
-            set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); }
-        }
-
         public bool preserveAspect
         {
             get => m_PreserveAspect;

@@ -16,7 +16,5 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status { get; }
         public TObject Result { get; }
         public Exception OperationException { get; }
-
-        public TObject WaitForCompletion() => Result;
     }
 }
