@@ -88,13 +88,13 @@ namespace RoR2
                     entityObject = victim.gameObject
                 });
             }
-            if (HitTargets.RaycastGround(origin, direction, maxDistance, out float groundDistance))
+            if (Physics.Raycast(origin, direction, out RaycastHit ground, maxDistance))
                 hits.Add(new BulletHit
                 {
                     direction = direction,
-                    point = origin + direction * groundDistance,
-                    surfaceNormal = Vector3.up,
-                    distance = groundDistance
+                    point = ground.point,
+                    surfaceNormal = ground.normal,
+                    distance = ground.distance
                 });
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 

@@ -58,14 +58,5 @@ namespace RoR2
                                           Mathf.Clamp(local.z, -half.z, half.z));
             return (local - nearest).sqrMagnitude <= radius * radius;
         }
-
-        // Where a ray meets the ground (the world's one solid: the plane y = 0), if within maxDistance.
-        internal static bool RaycastGround(Vector3 origin, Vector3 direction, float maxDistance, out float distance)
-        {
-            distance = 0f;
-            if (direction.y >= 0f || origin.y < 0f) return false;
-            distance = origin.y / -direction.y;
-            return distance <= maxDistance;
-        }
     }
 }
