@@ -122,6 +122,10 @@ namespace Tests
             Rigidbody pelvis = bones["WAIST"].GetComponent<Rigidbody>();
             Assert.NotNull(pelvis);
             Assert.Same(pelvis, bones["SPINE2"].GetComponent<CharacterJoint>().connectedBody);
+            // the arm's joint twists about the bone, which runs along its local y
+            CharacterJoint arm = bones["SHOULDER_L"].GetComponent<CharacterJoint>();
+            Assert.Equal(Vector3.up, arm.axis);
+            Assert.Equal(Vector3.forward, arm.swingAxis);
             Assert.False(model.GetComponent<Animator>().enabled);
             Assert.Equal("physmatRagdoll", bones["SPINE2"].GetComponent<CapsuleCollider>().sharedMaterial.name);
         }

@@ -617,7 +617,8 @@ namespace BeastGohanVoice {
             if (IsActivation(skills.primary, __instance, type)) {
                 instance.meleeEffects.Enqueue("PunchSwing");
                 instance.Play(body, "Combo");
-            } else if (IsActivation(skills.secondary, __instance, type)) {
+            } else if (IsActivation(skills.secondary, __instance, type) &&
+                    type.Name != "SuperExplosiveRay") {
                 instance.meleeEffects.Enqueue("KickSwing");
                 instance.Play(body, "Kick");
             }
@@ -1029,7 +1030,8 @@ namespace BeastGohanVoice {
             if (IsActivation(skills.primary, machine, type)) {
                 // the frequent combo grunt only voices now and then
                 OtherPlayerSound(other, "PunchSwing", "Combo", 0.35f);
-            } else if (IsActivation(skills.secondary, machine, type)) {
+            } else if (IsActivation(skills.secondary, machine, type) &&
+                    type.Name != "SuperExplosiveRay") {
                 OtherPlayerSound(other, "KickSwing", "Kick");
             } else if (type == guardType) {
                 OtherPlayerSound(other, "GuardBlink", "Guard");

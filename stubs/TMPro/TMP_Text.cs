@@ -13,6 +13,6 @@ namespace TMPro
         public bool richText { get; set; } = true;
 
         // Text has no quad of its own: its mesh is the glyphs, which the stand-in does not build.
-        public override void OnPopulateMesh(UnityEngine.UI.VertexHelper vh) => vh.Clear();
+        protected override void OnPopulateMesh(UnityEngine.UI.VertexHelper vh) => vh.Clear();
     }
 }

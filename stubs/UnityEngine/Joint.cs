@@ -6,5 +6,6 @@ namespace UnityEngine
     {
         public Rigidbody connectedBody { get; set; }
         public bool enablePreprocessing { get; set; } = true;
+        public Vector3 axis { get; set; } = Vector3.right;
     }
 }

@@ -80,6 +80,11 @@ namespace EvriNia.Survivors.Gohan.Components
         {
             all.Remove(this);
             Camera.onPreCull -= ZoomCamera;
+            // directors paused by noenemies spawn again once this body is gone
+            foreach (CombatDirector d in pausedDirectors)
+            {
+                if (d) d.enabled = true;
+            }
         }
 
         private void ZoomCamera(Camera cam)
@@ -271,10 +276,11 @@ namespace EvriNia.Survivors.Gohan.Components
                 Apply();
                 return;
             }
-            lastWrite = write;
             string[] lines;
             try { lines = File.ReadAllLines(path); }
             catch { return; }
+            // recorded once read, so a file locked mid-save is read again at the next poll
+            lastWrite = write;
             // Every read rebuilds the settings from scratch, so deleting a line switches that
             // command off and a missing speed line restores normal time.
             god = noEnemies = turnAround = false;

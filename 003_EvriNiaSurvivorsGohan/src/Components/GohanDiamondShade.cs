@@ -9,7 +9,7 @@ namespace EvriNia.Survivors.Gohan.Components
     {
         public float width = 4f;
 
-        public override void OnPopulateMesh(VertexHelper vh)
+        protected override void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();
             Rect r = GetPixelAdjustedRect();

@@ -31,7 +31,7 @@ namespace EvriNia.Survivors.Gohan.Components {
             SetVerticesDirty();
         }
 
-        public override void OnPopulateMesh(VertexHelper vh) {
+        protected override void OnPopulateMesh(VertexHelper vh) {
             vh.Clear();
             Rect r = GetPixelAdjustedRect();
             float size = Mathf.Min(r.width, r.height);

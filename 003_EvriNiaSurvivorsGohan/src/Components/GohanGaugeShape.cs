@@ -39,7 +39,7 @@ namespace EvriNia.Survivors.Gohan.Components
         /// </summary>
         public void Refresh() => SetVerticesDirty();
 
-        public override void OnPopulateMesh(VertexHelper vh)
+        protected override void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();
             area = GetPixelAdjustedRect();

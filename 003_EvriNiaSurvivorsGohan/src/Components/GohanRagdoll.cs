@@ -187,11 +187,12 @@ namespace EvriNia.Survivors.Gohan.Components
             body.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
             p.body = body;
 
+            // the bone axis: the capsule's, x for a sphere
+            int axis = 0;
             if (p.end)
             {
                 // collider along the dominant local axis, from the bone origin to its end bone
                 Vector3 local = t.InverseTransformPoint(p.end.position);
-                int axis = 0;
                 // on a tie the earlier axis is kept.
                 if (Mathf.Abs(local.y) > Mathf.Abs(local[axis])) axis = 1;
                 if (Mathf.Abs(local.z) > Mathf.Abs(local[axis])) axis = 2;
@@ -227,6 +228,11 @@ namespace EvriNia.Survivors.Gohan.Components
                 joint.enableProjection = true;
                 joint.enablePreprocessing = false;
                 // twist limits the turn about the bone axis, swing limits the bend either way
+                Vector3 twistAxis = Vector3.zero, swingAxis = Vector3.zero;
+                twistAxis[axis] = 1f;
+                swingAxis[(axis + 1) % 3] = 1f;
+                joint.axis = twistAxis;
+                joint.swingAxis = swingAxis;
                 joint.lowTwistLimit = new SoftJointLimit { limit = -p.twist };
                 joint.highTwistLimit = new SoftJointLimit { limit = p.twist };
                 joint.swing1Limit = new SoftJointLimit { limit = p.swing };

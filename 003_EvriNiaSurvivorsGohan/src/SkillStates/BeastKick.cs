@@ -175,7 +175,7 @@ namespace EvriNia.Survivors.Gohan.SkillStates
             }
 
             // hit detection across the whole dash window (after contact frame)
-            if (isAuthority && !hasHit && fixedAge >= 0.035f && fixedAge <= windup + dashDuration + windupSpeed)
+            if (isAuthority && !hasHit && fixedAge >= 0.035f && fixedAge <= windup + dashDuration)
             {
                 // hasHit limits this to the first connecting fire; a fresh list collects that
                 // fire's hurtboxes.

@@ -50,7 +50,7 @@ namespace UnityEngine.UI
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : default;
 
         // The plain graphic: one quad over its rect in its colour.
-        public virtual void OnPopulateMesh(VertexHelper vh)
+        protected virtual void OnPopulateMesh(VertexHelper vh)
         {
             Rect r = GetPixelAdjustedRect();
             Color32 c = color;

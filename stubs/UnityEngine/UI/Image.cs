@@ -39,7 +39,7 @@ namespace UnityEngine.UI
             set { m_PreserveAspect = value; SetVerticesDirty(); }
         }
 
-        public override void OnPopulateMesh(VertexHelper vh)
+        protected override void OnPopulateMesh(VertexHelper vh)
         {
             Rect r = GetPixelAdjustedRect();
             if (m_PreserveAspect && m_Sprite != null && m_Sprite.rect.height > 0f && r.height > 0f)
